@@ -268,9 +268,9 @@ namespace RenlaTo.Commands.Platform.BusinessCenter.WorkItem
             // A null result from AddWorkItem is stored as null in the output variable rather than
             // raising an error.
             if (workItem == null)
-                await v_OutputUserVariableName.SetVariableValue(engine, null);
+                await VariableMethods.SetVariableValue(null, engine, v_OutputUserVariableName);
             else
-                await v_OutputUserVariableName.SetVariableValue(engine, WorkItemMethods.MapToOBWorkItem(workItem));
+                await WorkItemMethods.MapToOBWorkItem(workItem).SetVariableValue(engine, v_OutputUserVariableName);
         }
 
         public override void Render(IfrmCommandEditor editor, ICommandControls commandControls)

@@ -82,7 +82,7 @@ namespace RenlaTo.Commands.Platform.BusinessCenter.WorkItem
             vWorkItem.Action = BusinessCenterMethods.GetLatestWorkItemAction(userInfo, workItemId);
 
             //assign OBWorkItem to the user variable
-            await v_OutputUserVariableName.SetVariableValue(engine, vWorkItem);
+            await vWorkItem.SetVariableValue(engine, v_OutputUserVariableName);
         }
 
         public override void Render(IfrmCommandEditor editor, ICommandControls commandControls)

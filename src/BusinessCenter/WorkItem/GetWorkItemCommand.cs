@@ -99,7 +99,7 @@ namespace RenlaTo.Commands.Platform.BusinessCenter.WorkItem
             // attachments are not fetched.
             if (workItem == null)
             {
-                await v_OutputUserVariableName.SetVariableValue(engine, null);
+                await VariableMethods.SetVariableValue(null, engine, v_OutputUserVariableName);
                 return;
             }
             obWorkItem = Library.HelperMethods.WorkItemMethods.MapToOBWorkItem(workItem);
@@ -109,7 +109,7 @@ namespace RenlaTo.Commands.Platform.BusinessCenter.WorkItem
 
             // The output is set before attachments are downloaded, so it is already assigned if
             // the directory check or a download later throws.
-            await v_OutputUserVariableName.SetVariableValue(engine, obWorkItem);
+            await obWorkItem.SetVariableValue(engine, v_OutputUserVariableName);
 
             if (v_SaveAttachments == "Yes")
             {

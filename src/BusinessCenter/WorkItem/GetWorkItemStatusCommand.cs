@@ -71,7 +71,7 @@ namespace RenlaTo.Commands.Platform.BusinessCenter.WorkItem
             vWorkItem.Action = BusinessCenterMethods.GetLatestWorkItemAction(userInfo, vWorkItem.Id?.ToString());
             // The same object that was evaluated is changed and stored, not a new copy, so other
             // references to it see the new status and action.
-            await v_OutputUserVariableName.SetVariableValue(engine, vWorkItem);
+            await vWorkItem.SetVariableValue(engine, v_OutputUserVariableName);
         }
 
         /// <summary>

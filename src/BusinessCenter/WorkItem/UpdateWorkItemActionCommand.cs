@@ -108,7 +108,7 @@ namespace RenlaTo.Commands.Platform.BusinessCenter.WorkItem
             if (updatedWorkItem == null)
             {
                 vWorkItem = null;
-                await v_OutputUserVariableName.SetVariableValue(engine, vWorkItem);
+                await vWorkItem.SetVariableValue(engine, v_OutputUserVariableName);
                 return;
             }
 
@@ -116,7 +116,7 @@ namespace RenlaTo.Commands.Platform.BusinessCenter.WorkItem
             vWorkItem = Library.HelperMethods.WorkItemMethods.MapToOBWorkItem(updatedWorkItem);
             // The action is set from the decision just sent, not read back from the server.
             vWorkItem.Action = updatedAction.Decision;
-            await v_OutputUserVariableName.SetVariableValue(engine, vWorkItem);
+            await vWorkItem.SetVariableValue(engine, v_OutputUserVariableName);
         }
 
         public override void Render(IfrmCommandEditor editor, ICommandControls commandControls)

@@ -5,7 +5,7 @@ using RenlaTo.Core.Command;
 using RenlaTo.Core.Enums;
 using RenlaTo.Core.Interfaces;
 using RenlaTo.Core.Model.ApplicationModel;
-using RenlaTo.Core.Properties;
+using RenlaTo.Commands.Platform.Library;
 using RenlaTo.Core.Utilities.CommonUtilities;
 using RenlaTo.Platform.SDK.HelperMethods.BusinessCenter;
 using RenlaTo.Platform.SDK.Model.BusinessCenter.WorkItem;

@@ -6,9 +6,9 @@ namespace RenlaTo.Commands.Platform.Library.HelperMethods
     /// <summary>
     /// Converts an SDK lock status into the application model.
     /// </summary>
-    public class DistributedLockStatusMethods
+    public static class DistributedLockStatusMethods
     {
-        public static OBDistributedLockStatus MapToOBDistributedLockStatus(DistributedLockStatus lockStatus)
+        public static OBDistributedLockStatus MapToOBDistributedLockStatus(this DistributedLockStatus lockStatus)
         {
             // This copies field by field, so a property added to either type is not carried over
             // until it is listed here. A null lockStatus throws NullReferenceException.

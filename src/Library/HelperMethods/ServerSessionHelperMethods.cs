@@ -22,9 +22,9 @@ namespace RenlaTo.Commands.Platform.Library.HelperMethods
     /// is fetched from the server once per session, and later changes on the server are not seen
     /// during the run.
     /// </summary>
-    public class ServerSessionHelperMethods
+    public static class ServerSessionHelperMethods
     {
-        public static Asset GetAssetSessionVariable(IAutomationEngineInstance engine, UserInfo userInfo, string assetName, string assetType)
+        public static Asset GetAssetSessionVariable(this IAutomationEngineInstance engine, UserInfo userInfo, string assetName, string assetType)
         {
             // sessionVal is null until the first record of this kind is cached, and it is passed
             // on as it is.
@@ -45,7 +45,7 @@ namespace RenlaTo.Commands.Platform.Library.HelperMethods
             return asset;
         }
 
-        public static Queue GetQueueSessionVariable(IAutomationEngineInstance engine, UserInfo userInfo, string queueName)
+        public static Queue GetQueueSessionVariable(this IAutomationEngineInstance engine, UserInfo userInfo, string queueName)
         {
             var sessionVal = SessionVariableMethods<Dictionary<string, Queue>>.GetSessionVariable(engine, SessionVariable.QueueSessionVariable);
 
@@ -65,7 +65,7 @@ namespace RenlaTo.Commands.Platform.Library.HelperMethods
             return queue;
         }
 
-        public static Credential GetCredentialSessionVariable(IAutomationEngineInstance engine, UserInfo userInfo, string credentialName)
+        public static Credential GetCredentialSessionVariable(this IAutomationEngineInstance engine, UserInfo userInfo, string credentialName)
         {
             var sessionVal = SessionVariableMethods<Dictionary<string, Credential>>.GetSessionVariable(engine, SessionVariable.CredentialSessionVariable);
 
@@ -80,7 +80,7 @@ namespace RenlaTo.Commands.Platform.Library.HelperMethods
             return credential;
         }
 
-        public static WorkQueue GetWorkQueueSessionVariable(IAutomationEngineInstance engine, UserInfo userInfo, string workQueueName)
+        public static WorkQueue GetWorkQueueSessionVariable(this IAutomationEngineInstance engine, UserInfo userInfo, string workQueueName)
         {
             var sessionVal = SessionVariableMethods<Dictionary<string, WorkQueue>>.GetSessionVariable(engine, SessionVariable.WorkQueueSessionVariable);
 
@@ -100,7 +100,7 @@ namespace RenlaTo.Commands.Platform.Library.HelperMethods
             return workQueue;
         }
 
-        public static WorkGoal GetWorkGoalSessionVariable(IAutomationEngineInstance engine, UserInfo userInfo, string workGoalName)
+        public static WorkGoal GetWorkGoalSessionVariable(this IAutomationEngineInstance engine, UserInfo userInfo, string workGoalName)
         {
             var sessionVal = SessionVariableMethods<Dictionary<string, WorkGoal>>.GetSessionVariable(engine, SessionVariable.WorkGoalSessionVariable);
 
@@ -124,7 +124,7 @@ namespace RenlaTo.Commands.Platform.Library.HelperMethods
         /// The key is the Guid's default string form, for example "3f2a…-…". Lookups therefore
         /// depend on the id, not on the name.
         /// </summary>
-        public static string GetWorkItemTypeNameSessionVariable(IAutomationEngineInstance engine, UserInfo userInfo, Guid workItemTypeId, string workItemTypeName = null)
+        public static string GetWorkItemTypeNameSessionVariable(this IAutomationEngineInstance engine, UserInfo userInfo, Guid workItemTypeId, string workItemTypeName = null)
         {
             string workItemTypeIdString = workItemTypeId.ToString();
             var sessionVal = SessionVariableMethods<Dictionary<string, string>>.GetSessionVariable(engine, SessionVariable.WorkItemTypeSessionVariable);
@@ -144,7 +144,7 @@ namespace RenlaTo.Commands.Platform.Library.HelperMethods
             return workItemTypeName;
         }
 
-        public static ScheduleViewModel GetScheduleViewSessionVariable(IAutomationEngineInstance engine, UserInfo userInfo, string scheduleName)
+        public static ScheduleViewModel GetScheduleViewSessionVariable(this IAutomationEngineInstance engine, UserInfo userInfo, string scheduleName)
         {
             var sessionVal = SessionVariableMethods<Dictionary<string, ScheduleViewModel>>.GetSessionVariable(engine, SessionVariable.ScheduleSessionVariable);
 
@@ -161,7 +161,7 @@ namespace RenlaTo.Commands.Platform.Library.HelperMethods
             return scheduleView;
         }
 
-        public static StorageDrive GetStorageDriveSessionVariable(IAutomationEngineInstance engine, UserInfo userInfo, string driveName)
+        public static StorageDrive GetStorageDriveSessionVariable(this IAutomationEngineInstance engine, UserInfo userInfo, string driveName)
         {
             var sessionVal = SessionVariableMethods<Dictionary<string, StorageDrive>>.GetSessionVariable(engine, SessionVariable.StorageDriveSessionVariable);
 

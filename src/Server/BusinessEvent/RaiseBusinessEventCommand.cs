@@ -6,7 +6,6 @@ using RenlaTo.Core.Enums;
 using RenlaTo.Core.Infrastructure;
 using RenlaTo.Core.Interfaces;
 using RenlaTo.Core.Utilities.CommonUtilities;
-using RenlaTo.Platform.SDK.Enums.General;
 using RenlaTo.Platform.SDK.HelperMethods.Server;
 using RenlaTo.Platform.SDK.Model.General.Auth;
 using RenlaTo.Platform.SDK.Model.Server.IntegrationEvents;

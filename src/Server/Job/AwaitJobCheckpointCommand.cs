@@ -9,7 +9,6 @@ using RenlaTo.Core.UI.Controls;
 using RenlaTo.Core.Utilities.CommonUtilities;
 using RenlaTo.Commands.Platform.Library;
 using RenlaTo.Commands.Platform.Library.HelperMethods;
-using RenlaTo.Platform.SDK.Enums.Job;
 using RenlaTo.Platform.SDK.HelperMethods.General;
 using RenlaTo.Platform.SDK.HelperMethods.Server;
 using RenlaTo.Platform.SDK.Model.General;
