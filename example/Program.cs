@@ -21,6 +21,8 @@ static class Program
             .Where(t => t.IsSubclassOf(typeof(ScriptCommand)) && !t.IsAbstract).ToDictionary(t => t.Name);
         if (args.Length == 2 && args[0] == "--edit")
         {
+            // As the studio does, an error in an editor event is reported and the window stays open.
+            Application.ThreadException += (sender, e) => Console.Error.WriteLine(e.Exception.Message);
             Application.Run(new CommandEditorForm((ScriptCommand)Activator.CreateInstance(commandTypes[args[1]])));
             return 0;
         }

@@ -126,6 +126,17 @@ namespace RenlaTo.Commands.Platform.BusinessCenter.WorkItem
             }
         }
 
+        public override void Render(IfrmCommandEditor editor, ICommandControls commandControls)
+        {
+            RenderedControls.Add(ServerUIControls.CreateServerLinkControl(commandControls.DefaultLabelTextColor, ServerUIControls.ServerObject.Work_Item));
+            commandControls.CreateDefaultInputGroupFor("v_WorkItemKey", this, editor);
+            // Choosing Yes or No shows or hides the directory field.
+            var saveAttachmentsGroup = commandControls.CreateDefaultDropdownGroupFor("v_SaveAttachments", this, editor);
+            saveAttachmentsGroup.OfType<ComboBox>().First().SelectedIndexChanged += SaveWorkItemFilesUIComboBox_SelectedIndexChanged;
+            commandControls.CreateDefaultInputGroupFor("v_AttachmentDirectory", this, editor);
+            commandControls.CreateDefaultOutputGroupFor("v_OutputUserVariableName", this, editor);
+        }
+
         public override string GetDisplayValue()
         {
             return base.GetDisplayValue() + $" [Work Item Key '{v_WorkItemKey}' - Store Work Item in '{v_OutputUserVariableName}']";

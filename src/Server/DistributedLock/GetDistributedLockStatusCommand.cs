@@ -14,7 +14,9 @@ using System;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.Data;
+using System.Linq;
 using System.Threading.Tasks;
+using System.Windows.Forms;
 
 namespace RenlaTo.Commands.Platform.Server.DistributedLock
 {
@@ -129,6 +131,17 @@ namespace RenlaTo.Commands.Platform.Server.DistributedLock
             var obLockStatus = status.MapToOBDistributedLockStatus();
             // Both branches store the mapped server status, not the input variable.
             await VariableMethods.SetVariableValue(obLockStatus, engine, v_OutputUserVariableName);
+        }
+
+        public override void Render(IfrmCommandEditor editor, ICommandControls commandControls)
+        {
+            RenderedControls.Add(Library.ServerUIControls.CreateServerLinkControl(commandControls.DefaultLabelTextColor, Library.ServerUIControls.ServerObject.Distributed_Lock));
+            // Changing the action swaps the lock name field and the status field.
+            var lockActionGroup = commandControls.CreateDefaultDropdownGroupFor(nameof(v_GetLockStatusBy), this, editor);
+            lockActionGroup.OfType<ComboBox>().First().SelectedIndexChanged += LockActionTypeUIComboBox_SelectedIndexChanged;
+            commandControls.CreateDefaultInputGroupFor(nameof(v_LockName), this, editor);
+            commandControls.CreateDefaultInputGroupFor(nameof(v_LockStatus), this, editor);
+            commandControls.CreateDefaultOutputGroupFor(nameof(v_OutputUserVariableName), this, editor);
         }
 
         public override string GetDisplayValue()
