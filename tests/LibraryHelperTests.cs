@@ -16,6 +16,7 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace RenlaTo.Commands.Platform.Tests
@@ -28,11 +29,11 @@ namespace RenlaTo.Commands.Platform.Tests
             File.ReadAllBytes(ServerRecords.StoredFile(User, Records(r => r.QueueItemAttachments.Single(a => a.Name == name)).Id));
 
         [Fact]
-        public void PlainAttachStoresTheFilesAndKeepsTheCallersFiles()
+        public async Task PlainAttachStoresTheFilesAndKeepsTheCallersFiles()
         {
             var file = NewFile("plain.txt", "data");
             var queueItemId = Guid.NewGuid();
-            QueueItemHelperMethods.AttachFiles(new List<string> { file }, "No", null, null, User, queueItemId).GetAwaiter().GetResult();
+            await QueueItemHelperMethods.AttachFiles(new List<string> { file }, "No", null, null, User, queueItemId);
 
             Assert.True(File.Exists(file));
             Assert.Equal(queueItemId, Records(r => r.QueueItemAttachments.Single()).QueueItemId);
@@ -40,14 +41,14 @@ namespace RenlaTo.Commands.Platform.Tests
         }
 
         [Fact]
-        public void EncryptedAttachmentsDecryptBackAndTheWorkingCopiesAreDeleted()
+        public async Task EncryptedAttachmentsDecryptBackAndTheWorkingCopiesAreDeleted()
         {
             var aesFile = NewFile("aes.txt", "secret");
             var rsaFile = NewFile("rsa.txt", "secret");
-            QueueItemHelperMethods.AttachFiles(new List<string> { aesFile }, "Yes", "AES", "pass", User, Guid.NewGuid()).GetAwaiter().GetResult();
+            await QueueItemHelperMethods.AttachFiles(new List<string> { aesFile }, "Yes", "AES", "pass", User, Guid.NewGuid());
             using (var rsa = new RSACryptoServiceProvider(2048))
             {
-                QueueItemHelperMethods.AttachFiles(new List<string> { rsaFile }, "Yes", "RSA", "unused", User, Guid.NewGuid(), rsa.ExportParameters(false)).GetAwaiter().GetResult();
+                await QueueItemHelperMethods.AttachFiles(new List<string> { rsaFile }, "Yes", "RSA", "unused", User, Guid.NewGuid(), rsa.ExportParameters(false));
                 Assert.Equal("secret", Encoding.UTF8.GetString(rsa.Decrypt(StoredAttachment("rsa.txt"), true)));
             }
 
@@ -65,11 +66,11 @@ namespace RenlaTo.Commands.Platform.Tests
         }
 
         [Fact]
-        public void EncryptingWithAnEmptyKeyFailsBeforeAnythingIsWritten()
+        public async Task EncryptingWithAnEmptyKeyFailsBeforeAnythingIsWritten()
         {
             var file = NewFile("nokey.txt", "data");
-            var error = Assert.Throws<InvalidOperationException>(() =>
-                QueueItemHelperMethods.AttachFiles(new List<string> { file }, "Yes", "AES", "", User, Guid.NewGuid()).GetAwaiter().GetResult());
+            var error = await Assert.ThrowsAsync<InvalidOperationException>(() =>
+                QueueItemHelperMethods.AttachFiles(new List<string> { file }, "Yes", "AES", "", User, Guid.NewGuid()));
 
             Assert.Equal("Encryption key cannot be empty for an encrypted Queue Item", error.Message);
             Assert.Empty(Records(r => r.QueueItemAttachments));
