@@ -52,17 +52,31 @@ namespace RenlaTo.Commands.Platform.Tests
                 Assert.Equal("secret", Encoding.UTF8.GetString(rsa.Decrypt(StoredAttachment("rsa.txt"), true)));
             }
 
-            var stored = StoredAttachment("aes.txt");
+            Assert.Equal("secret", AesDecrypt(StoredAttachment("aes.txt")));
+            Assert.True(File.Exists(aesFile) && File.Exists(rsaFile));
+            Assert.Empty(Directory.GetFiles(Folders.GetFolder(FolderType.WorkingFolder, true), "aes.txt", SearchOption.AllDirectories));
+        }
+
+        [Fact]
+        public async Task EncryptedFilesOfTheSameNameFromTwoFoldersKeepTheirOwnContents()
+        {
+            var other = Path.Combine(Directory.CreateDirectory(Path.Combine(Folder, "other")).FullName, "same.txt");
+            File.WriteAllText(other, "second");
+            await QueueItemHelperMethods.AttachFiles(new List<string> { NewFile("same.txt", "first"), other }, "Yes", "AES", "pass", User, Guid.NewGuid());
+
+            var stored = Records(r => r.QueueItemAttachments.Select(a => AesDecrypt(File.ReadAllBytes(ServerRecords.StoredFile(User, a.Id)))).ToList());
+            Assert.Equal(new[] { "first", "second" }, stored);
+        }
+
+        private static string AesDecrypt(byte[] stored)
+        {
             using (var aes = Aes.Create())
             using (var sha = SHA256.Create())
             {
                 aes.Key = sha.ComputeHash(Encoding.UTF8.GetBytes("pass"));
                 aes.IV = stored.Take(16).ToArray();
-                var plain = aes.CreateDecryptor().TransformFinalBlock(stored, 16, stored.Length - 16);
-                Assert.Equal("secret", Encoding.UTF8.GetString(plain));
+                return Encoding.UTF8.GetString(aes.CreateDecryptor().TransformFinalBlock(stored, 16, stored.Length - 16));
             }
-            Assert.True(File.Exists(aesFile) && File.Exists(rsaFile));
-            Assert.False(File.Exists(Path.Combine(Folders.GetFolder(FolderType.WorkingFolder, false), "aes.txt")));
         }
 
         [Fact]

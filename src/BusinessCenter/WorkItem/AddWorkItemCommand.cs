@@ -255,13 +255,11 @@ namespace RenlaTo.Commands.Platform.BusinessCenter.WorkItem
             // Id. If the upload fails, the work item remains created on the server.
             var workItem = BusinessCenterMethods.AddWorkItem(userInfo, addWorkItemViewModel);
 
-            if (!string.IsNullOrEmpty(v_Attachments))
+            if (!string.IsNullOrEmpty(v_Attachments) && workItem != null)
             {
                 // A single path string or a List<string> is accepted. Both are evaluated into a
                 // list of paths.
                 var files = await v_Attachments.EvaluateListCode<string>(engine);
-                // workItem.Id is read here before the null check below, so a null result throws
-                // here when attachments are given.
                 await BusinessCenterMethods.AttachFiles(userInfo, workItem.Id, files);
             }
 

@@ -299,7 +299,7 @@ namespace RenlaTo.Commands.Platform.BusinessCenter.WorkItem
             // returns.
             workItem = BusinessCenterMethods.UpdateWorkItem(userInfo, workItem);
 
-            if (!string.IsNullOrEmpty(v_Attachments))
+            if (!string.IsNullOrEmpty(v_Attachments) && workItem != null)
             {
                 // The input may be a single path or a List<string>; both are evaluated into a list
                 // here.

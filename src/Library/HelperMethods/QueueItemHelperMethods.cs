@@ -19,9 +19,9 @@ namespace RenlaTo.Commands.Platform.Library.HelperMethods
     public class QueueItemHelperMethods
     {
         /// <summary>
-        /// Any v_Encrypt other than "No" takes the encrypting path. Encrypted copies go to the
-        /// working folder under each file's own name, and the callers' files are never modified or
-        /// deleted.
+        /// Any v_Encrypt other than "No" takes the encrypting path. Each encrypted copy goes to a
+        /// folder of its own in the working folder under the file's own name, and the callers' files
+        /// are never modified or deleted.
         /// </summary>
         public static async System.Threading.Tasks.Task AttachFiles(List<string> vAttachments, string v_Encrypt, string v_EncryptionAlgorithm, string vKey, UserInfo userInfo, Guid? queueItemId, RSAParameters? rsaParameters = null)
         {
@@ -34,7 +34,7 @@ namespace RenlaTo.Commands.Platform.Library.HelperMethods
             {
                 // The empty-key check runs before any file is read, so a missing key fails before
                 // anything is written.
-                if (v_Encrypt == "Yes" && String.IsNullOrEmpty(vKey))
+                if (String.IsNullOrEmpty(vKey))
                     throw new InvalidOperationException("Encryption key cannot be empty for an encrypted Queue Item");
                 foreach (var file in vAttachments)
                 {
@@ -42,7 +42,8 @@ namespace RenlaTo.Commands.Platform.Library.HelperMethods
                     // EncryptData returns Base64 text. It is decoded back to raw bytes below, so
                     // the attachment holds ciphertext, not its Base64 form.
                     var encryptedData = EncryptionHelper.EncryptData(v_EncryptionAlgorithm, userFileContents, vKey, rsaParameters);
-                    var newFilePath = Path.Combine(Folders.GetFolder(FolderType.WorkingFolder, true), Path.GetFileName(file));
+                    var newFilePath = Path.Combine(Folders.GetFolder(FolderType.WorkingFolder, true), Guid.NewGuid().ToString(), Path.GetFileName(file));
+                    Directory.CreateDirectory(Path.GetDirectoryName(newFilePath));
                     File.WriteAllBytes(newFilePath, Convert.FromBase64String(encryptedData));
                     attachments.Add(newFilePath);
                 }
@@ -50,13 +51,18 @@ namespace RenlaTo.Commands.Platform.Library.HelperMethods
 
             // When encrypting, the upload receives the working-folder copies, not the original
             // paths.
-            await QueueItemMethods.AttachFiles(userInfo, queueItemId, attachments);
-
-            // For "No", attachments is the caller's own list, so this deletion never runs on the
-            // caller's files.
-            if (v_Encrypt == "Yes")
-                foreach (string file in attachments)
-                    File.Delete(file);
+            try
+            {
+                await QueueItemMethods.AttachFiles(userInfo, queueItemId, attachments);
+            }
+            finally
+            {
+                // For "No", attachments is the caller's own list, so this deletion never runs on the
+                // caller's files.
+                if (v_Encrypt != "No")
+                    foreach (string file in attachments)
+                        Directory.Delete(Path.GetDirectoryName(file), true);
+            }
         }
 
         /// <summary>
