@@ -78,11 +78,11 @@ namespace RenlaTo.Commands.Platform.Lighthouse.Functions.AI.ImageAndObjectRecogn
             //engine logic
             var vFilePath = (string)await v_FilePath.EvaluateCode(engine);
             // A single string label evaluates to a one-item list.
-            var vennLabels = await v_Labels.EvaluateListCode<string>(engine);
+            var vLabels = await v_Labels.EvaluateListCode<string>(engine);
             // Labels are joined with commas and any ", " is collapsed to ",". For example, ["cat",
             // "dog"] becomes "cat,dog". Note that labels come before the file path in the call
             // below, the reverse of the text classification step.
-            var formattedLabels = string.Join(",", vennLabels).Replace(", ", ",");
+            var formattedLabels = string.Join(",", vLabels).Replace(", ", ",");
 
             //convert to json            
             await JsonConvert.SerializeObject(RenlaTo.Platform.SDK.HelperMethods.Lighthouse.Functions.ImageAndObjectRecognitionMethods.ClassifyObjectsInImage(engine.EngineContext.ServerSessionContext.GetUserInfoFromSessionContext(engine), formattedLabels, vFilePath)?.Result)

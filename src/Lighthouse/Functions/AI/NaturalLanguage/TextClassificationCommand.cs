@@ -78,11 +78,11 @@ namespace RenlaTo.Commands.Platform.Lighthouse.Functions.AI.NaturalLanguage
             var vText = (string)await v_Text.EvaluateCode(engine);
             // A single string label evaluates to a one-item list, so "animals" is sent as just
             // animals.
-            var vennLabels = await v_Labels.EvaluateListCode<string>(engine);
+            var vLabels = await v_Labels.EvaluateListCode<string>(engine);
             // Labels are joined with commas and any ", " is collapsed to ",". For example,
             // ["animals", "plants"] becomes "animals,plants". A comma inside a single label is
             // indistinguishable from a separator.
-            var formattedLabels = string.Join(",", vennLabels).Replace(", ", ",");
+            var formattedLabels = string.Join(",", vLabels).Replace(", ", ",");
            
 
             //convert to json            
