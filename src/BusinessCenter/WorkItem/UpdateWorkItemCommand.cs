@@ -237,7 +237,7 @@ namespace RenlaTo.Commands.Platform.BusinessCenter.WorkItem
 
             // The user info must carry the global app ids before any queue, goal or update call
             // below, since each of them receives this object.
-            var userInfo = (UserInfo)engine.EngineContext.ServerSessionContext.GetUserInfoFromSessionContext(engine);
+            var userInfo = engine.EngineContext.ServerSessionContext.GetUserInfoFromSessionContext(engine);
             var appIds = SessionVariableMethods<string>.GetSessionVariable(engine, Core.Enums.SessionVariable.AppIds);
             userInfo.AppId = RenlaTo.Platform.SDK.HelperMethods.General.UtilityMethods.GetGlobalAppIds(appIds);
 

@@ -87,7 +87,7 @@ namespace RenlaTo.Commands.Platform.Server.BusinessEvent
             var vEntityId = (string)await v_EntityId.EvaluateCode(engine);
             var vMessage = (string)await v_Message.EvaluateCode(engine);
 
-            var userInfo = ((UserInfo)engine.EngineContext.ServerSessionContext.GetUserInfoFromSessionContext(engine));
+            var userInfo = engine.EngineContext.ServerSessionContext.GetUserInfoFromSessionContext(engine);
 
             var appDefinitionIds = SessionVariableMethods<string>.GetSessionVariable(engine, SessionVariable.AppDefinitionIds);
             // This must run before the lookup so the event name is resolved across the global app

@@ -71,7 +71,7 @@ namespace RenlaTo.Commands.Platform.Server.DistributedLock
         {
             // The server link is added before the input group, so it appears above it in the
             // editor.
-            RenderedControls.Add((Control)ServerUIControls.CreateServerLinkControl(commandControls.DefaultLabelTextColor, ServerUIControls.ServerObject.Distributed_Lock));
+            RenderedControls.Add(ServerUIControls.CreateServerLinkControl(commandControls.DefaultLabelTextColor, ServerUIControls.ServerObject.Distributed_Lock));
             commandControls.CreateDefaultInputGroupFor(nameof(v_LockStatus), this, editor);
 		}
 

@@ -70,7 +70,7 @@ namespace RenlaTo.Commands.Platform.Server.DistributedLock
         public override void Render(IfrmCommandEditor editor, ICommandControls commandControls)
         {
             // The link control comes first, so it renders above the status field.
-            RenderedControls.Add((Control)ServerUIControls.CreateServerLinkControl(commandControls.DefaultLabelTextColor, ServerUIControls.ServerObject.Distributed_Lock));
+            RenderedControls.Add(ServerUIControls.CreateServerLinkControl(commandControls.DefaultLabelTextColor, ServerUIControls.ServerObject.Distributed_Lock));
             commandControls.CreateDefaultInputGroupFor(nameof(v_LockStatus), this, editor);
 		}
 

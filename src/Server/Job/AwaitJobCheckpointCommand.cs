@@ -82,7 +82,7 @@ namespace RenlaTo.Commands.Platform.Server.Job
             // once.
             DateTime timeout = DateTime.Now.AddSeconds(vTimeout);
 
-            var user = (UserInfo)engine.EngineContext.ServerSessionContext.GetUserInfoFromSessionContext(engine);
+            var user = engine.EngineContext.ServerSessionContext.GetUserInfoFromSessionContext(engine);
             string appIds = SessionVariableMethods<string>.GetSessionVariable(engine, SessionVariable.AppIds);
             user.AppId = UtilityMethods.GetGlobalAppIds(appIds);
 

@@ -82,7 +82,7 @@ namespace RenlaTo.Commands.Platform.Lighthouse.Functions.MapsAndGeography
 
             // Whatever the helper returns, including null, is written straight into the output
             // variable with no null check.
-            await (MapsAndGeographyMethods.GetAddressFromCoordinates((UserInfo)engine.EngineContext.ServerSessionContext.GetUserInfoFromSessionContext(engine), vLatitude, vLongitude))
+            await (MapsAndGeographyMethods.GetAddressFromCoordinates(engine.EngineContext.ServerSessionContext.GetUserInfoFromSessionContext(engine), vLatitude, vLongitude))
                 .SetVariableValue(engine, v_OutputUserVariableName);
 
         }

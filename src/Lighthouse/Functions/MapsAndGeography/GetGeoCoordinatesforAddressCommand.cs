@@ -78,7 +78,7 @@ namespace RenlaTo.Commands.Platform.Lighthouse.Functions.MapsAndGeography
 
             // A null response makes both latitude and longitude null. Both output variables are
             // then set to null.
-            var response = MapsAndGeographyMethods.GetCoordinatesFromAddress((UserInfo)engine.EngineContext.ServerSessionContext.GetUserInfoFromSessionContext(engine), vAddress);
+            var response = MapsAndGeographyMethods.GetCoordinatesFromAddress(engine.EngineContext.ServerSessionContext.GetUserInfoFromSessionContext(engine), vAddress);
             var latitude = response?.Lat;
             var longitude = response?.Lng;
             // Latitude is written before longitude. If the second write throws, the first value

@@ -79,7 +79,7 @@ namespace RenlaTo.Commands.Platform.Lighthouse.Functions.AI.ImageAndObjectRecogn
             var vDirectoryPath = (string)await v_DirectoryPath.EvaluateCode(engine);
 
             //get user info
-            var userInfo = (UserInfo)engine.EngineContext.ServerSessionContext.GetUserInfoFromSessionContext(engine);
+            var userInfo = engine.EngineContext.ServerSessionContext.GetUserInfoFromSessionContext(engine);
 
             //get objects
             var detectResult = ImageAndObjectRecognitionMethods.DetectObjects(userInfo, vFilePath, vDirectoryPath);

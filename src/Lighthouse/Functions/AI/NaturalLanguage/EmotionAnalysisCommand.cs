@@ -80,7 +80,7 @@ namespace RenlaTo.Commands.Platform.Lighthouse.Functions.AI.NaturalLanguage
 
             // If the response is null, both Label and Score come out null and both variables are
             // set to null.
-            var response = NaturalLanguageMethods.AnalyzeEmotion((UserInfo)engine.EngineContext.ServerSessionContext.GetUserInfoFromSessionContext(engine), vText);
+            var response = NaturalLanguageMethods.AnalyzeEmotion(engine.EngineContext.ServerSessionContext.GetUserInfoFromSessionContext(engine), vText);
             var label = response?.Label;
             var score = response?.Score;
             // The label is written before the score, so a failure on the score write leaves the

@@ -67,7 +67,7 @@ namespace RenlaTo.Commands.Platform.Lighthouse.Functions.AI.NaturalLanguage
 
             var vText = (string)await v_Text.EvaluateCode(engine);
 
-            var response = NaturalLanguageMethods.AnalyzeSentiments((UserInfo)engine.EngineContext.ServerSessionContext.GetUserInfoFromSessionContext(engine), vText);
+            var response = NaturalLanguageMethods.AnalyzeSentiments(engine.EngineContext.ServerSessionContext.GetUserInfoFromSessionContext(engine), vText);
             // If response or Result is null, result is null as well.
             var result = response?.Result;
             // Newtonsoft serializes null to the four-character text "null", so the variable then

@@ -85,7 +85,7 @@ namespace RenlaTo.Commands.Platform.Lighthouse.Functions.OCR.CodesAndMarks
 
             // The user info from the session context is the caller's identity for the hosted call.
             // Nothing is returned, so failures surface only as exceptions from the helper.
-            CodesAndMarksMethods.CreateQRCode((UserInfo)engine.EngineContext.ServerSessionContext.GetUserInfoFromSessionContext(engine), vData, vDirectory);
+            CodesAndMarksMethods.CreateQRCode(engine.EngineContext.ServerSessionContext.GetUserInfoFromSessionContext(engine), vData, vDirectory);
 
         }
 

@@ -95,7 +95,7 @@ namespace RenlaTo.Commands.Platform.Lighthouse.Functions.OCR.CodesAndMarks
 
             // The response is navigated with ?. in case the helper returns null or a response with
             // no Result.
-            var response = CodesAndMarksMethods.ReadMICR((UserInfo)engine.EngineContext.ServerSessionContext.GetUserInfoFromSessionContext(engine), vFilePath);
+            var response = CodesAndMarksMethods.ReadMICR(engine.EngineContext.ServerSessionContext.GetUserInfoFromSessionContext(engine), vFilePath);
             // When response or Result is null, all three values are null and each output variable
             // is set to null rather than left unchanged.
             var account = response?.Result?.Account_Number;
