@@ -9,7 +9,6 @@ using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.Threading.Tasks;
 using OBWorkItem = RenlaTo.Core.Model.ApplicationModel.OBWorkItem;
-using DeploymentWorkItem = RenlaTo.Platform.SDK.Model.BusinessCenter.WorkItem.WorkItem;
 using RenlaTo.Platform.SDK.Model.BusinessCenter.WorkItem;
 using System.Windows.Forms;
 using RenlaTo.Platform.SDK.HelperMethods.General;
